@@ -1,0 +1,9 @@
+namespace QCImportLib.Database
+{
+    public enum TipoSimbolos
+    {
+        Componentes,
+        Fios,
+        Cabos
+    }
+}
