@@ -51,7 +51,7 @@ namespace QCImportLib.Database
                     if (tabRes != null)
                     {
                         tabRes.Namespace = nome;
-                        resultado.Tables.Add(tabRes);
+                        resultado.Tables.Add(tabRes.Copy());
                     }
                 }
             }

@@ -7,7 +7,6 @@ namespace QCImportLib
     using Database;
     using Entidades;
     using Exceptions;
-    using Modificadora;
     using System.Collections.Generic;
 
     public class CImportador

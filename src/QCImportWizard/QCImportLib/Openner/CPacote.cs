@@ -7,7 +7,7 @@ namespace QCImportLib
     using System.IO;
     using System.Xml;
     using Database;
-    using Ionic.Utils.Zip;
+    using Ionic.Zip;
     using System.Text;
 
     public class CPacote
@@ -74,7 +74,7 @@ namespace QCImportLib
                     }
                 }
 
-                zip.ExtractAll(_pathPackage, true);
+                zip.ExtractAll(_pathPackage, ExtractExistingFileAction.OverwriteSilently);
             }
             catch (Exception)
             {
