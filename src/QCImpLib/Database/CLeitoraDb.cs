@@ -394,7 +394,7 @@ namespace QCImportLib.Database
             List<String> lstFaltaDWG = new List<string>();
             List<String> lstNomes = new List<string>(){pDWG,pDWG2d, pDWG3d, pDWGuni};
             
-            String caminhoBlocos = _database.Caminho+"\\DADOS\\"+pNorma.ToString()+"\\BLOCOS\\";
+            String caminhoBlocos = _database.Caminho+"\\Dados\\"+pNorma.ToString()+"\\BLOCOS\\";
             if (objCachDirFiles == null)
             {
                 objCachDirFiles = new Dictionary<String, String[]>();
@@ -404,7 +404,7 @@ namespace QCImportLib.Database
             {
                 objCachDirFiles.Add(caminhoBlocos, Directory.GetFiles(caminhoBlocos));
             }
-            List<String> lstArqCab = (from i in objCachDirFiles[caminhoBlocos] select i.ToString()).ToList();
+            List<String> lstArqCab = (from i in objCachDirFiles[caminhoBlocos] select caminhoBlocos + Path.GetFileName(i)).ToList();
             lstArqCab.Add(caminhoBlocos+".dwg");
                 
             for (int i = 0; i < lstNomes.Count; i++)
