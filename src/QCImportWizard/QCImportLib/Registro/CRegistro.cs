@@ -15,7 +15,7 @@ namespace QCImportLib
 
             public CRegistro()
             {
-                mRegLocalMachine = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                mRegLocalMachine = Registry.LocalMachine;
                 mNodeQc = getNodeQC();
             }
 
@@ -110,7 +110,7 @@ namespace QCImportLib
             {
                 try
                 {
-                    if (RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "") != null)
+                    if (Registry.LocalMachine != null)
                     {
                         _regQc = getNodeCurrentVersion();
 
