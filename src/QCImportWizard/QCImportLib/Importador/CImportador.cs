@@ -236,8 +236,8 @@ namespace QCImportLib
                         {
                             try
                             {
-                                string pathDestino = diDwgsPackage.FullName + @"\" + (dicDwgsRenomeados.ContainsKey(fi.Name.ToUpper().Replace(".DWG", "")) ? dicDwgsRenomeados[fi.Name.ToUpper().Replace(".DWG", "")] : fi.Name.ToUpper().Replace(".DWG", ""));
-                                fi.MoveTo(pathDestino.Insert(pathDestino.Length, ".DWG").ToLower());
+                                string pathDestino = diDwgsPackage.FullName + @"\" + (dicDwgsRenomeados.ContainsKey(fi.Name.ToUpper().Replace(".DWG", "")) ? dicDwgsRenomeados[fi.Name.ToUpper().Replace(".DWG", "")] : fi.Name.ToUpper().Replace(".DWG", "")).ToLower();
+                                fi.MoveTo(pathDestino.Insert(pathDestino.Length, ".dwg"));
                             }
                             catch
                             { }
