@@ -37,7 +37,7 @@ namespace QCImportLib.Tests
 
             CDatabaseQC qc = pacote.QC;
             Assert.NotNull(qc);
-            Assert.Equal(new[] { 20, 21, 22 }, qc.Componentes.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { 20, 21, 22, 23 }, qc.Componentes.Keys.OrderBy(k => k));
 
             EComponente k1 = qc.Componentes[20];
             Assert.Equal(TipoComponente.Contator, k1.TipoComponente);
@@ -67,7 +67,7 @@ namespace QCImportLib.Tests
             Assert.Same(qc.Pastas[11], k1.Pai);
             Assert.Equal("Contator K1", k1.Descricao);
             Assert.Equal(new EItem[] { qc.Pastas[11], qc.Componentes[22] }, new[] { qc.Pastas[10].getItem(0), qc.Pastas[10].getItem(1) });
-            Assert.Equal(2, qc.Pastas[11].getItensCount());
+            Assert.Equal(3, qc.Pastas[11].getItensCount());
             Assert.Same(qc.Pastas[10], qc.PastaRaiz.getItem(0));
 
             Assert.Equal(new[] { 5, 6 }, qc.Relacoes.Keys.OrderBy(k => k));
@@ -81,7 +81,7 @@ namespace QCImportLib.Tests
 
             System.Data.DataSet tabelas = qc.getTabelasPacote();
             Assert.Equal(10, tabelas.Tables.Count);
-            Assert.Equal(3, tabelas.Tables["BDQC"].Rows.Count);
+            Assert.Equal(4, tabelas.Tables["BDQC"].Rows.Count);
 
             string extraido = Directory.GetDirectories(_pasta).Single();
             pacote.dispose();
@@ -126,7 +126,7 @@ namespace QCImportLib.Tests
                 Assert.Same(pacote.QC.PastaRaiz, raiz.Tag);
                 TreeNode comandos = Assert.Single(raiz.Nodes.Cast<TreeNode>());
                 Assert.Equal(new[] { "Contatores", "Bloco auxiliar" }, comandos.Nodes.Cast<TreeNode>().Select(n => n.Text));
-                Assert.Equal(new[] { "Contator K1", "Contato auxiliar" }, comandos.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal(new[] { "Contator K1", "Contato auxiliar", "Botao B1" }, comandos.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
                 Assert.Same(pacote.QC.Componentes[20], comandos.Nodes[0].Nodes[0].Tag);
 
                 TreeNode[] todos = { raiz, comandos, comandos.Nodes[0], comandos.Nodes[1], comandos.Nodes[0].Nodes[0], comandos.Nodes[0].Nodes[1] };

@@ -33,7 +33,7 @@ namespace QCImportLib.Tests
             }
         }
 
-        // Pasta "Comandos" (10) > "Contatores" (11) > componentes 20 (contator K1) e 21 (contato);
+        // Pasta "Comandos" (10) > "Contatores" (11) > componentes 20 (contator K1), 21 (contato) e 23 (botão);
         // componente 22 (acessório) direto em "Comandos". 20 tem o acessório 22 e o contato 21.
         public static DataSet criaDados()
         {
@@ -42,12 +42,12 @@ namespace QCImportLib.Tests
             adicionaTabela(ds, "BDNORMAS", "NORM_KEY,NORM_DESCR", "1|IEC");
             adicionaTabela(ds, "BDDIC", "DIC_KEY,DIC_PROMPT,DIC_WIDTH,DIC_FLAG,DIC_FIELD", "1|Fabricante|30|0|FABRICANTE", "2|Codigo|20|0|CODIGO");
             adicionaTabela(ds, "BDMENUS", "MENU_KEY,MENU_NIVEL,MENU_DESCR,MENU_KEY_LANG",
-                "10|0|Comandos|1", "11|10|Contatores|1", "20|11|Contator K1|1", "21|11|Contato auxiliar|1", "22|10|Bloco auxiliar|1");
+                "10|0|Comandos|1", "11|10|Contatores|1", "20|11|Contator K1|1", "21|11|Contato auxiliar|1", "22|10|Bloco auxiliar|1", "23|11|Botao B1|1");
             adicionaTabela(ds, "BDQC", "QC_KEY,QC_KEY_NOR,QC_KEY_TAG,QC_DWG,QC_WIDTH,QC_EXPLODE,QC_LISTA,QC_CONSIST,QC_DWG_2D,QC_DWG_3D,QC_ROTA_AT,QC_EQUIPO,QC_DWG_UN",
-                "20|1|5|K1|2.5|S|S|N|K1_2D||N|S|K1_UN", "21|1|5|CT||N|N|N|||N|N|", "22|1|6|AC||N|S|N|||S|N|");
-            adicionaTabela(ds, "BDUSER", "USER_KEY,FABRICANTE,CODIGO", "20|ACME|C-20", "21|ACME|C-21", "22|ACME|C-22");
+                "20|1|5|K1|2.5|S|S|N|K1_2D||N|S|K1_UN", "21|1|5|CT||N|N|N|||N|N|", "22|1|6|AC||N|S|N|||S|N|", "23|1|5|B1||N|S|N|||N|N|");
+            adicionaTabela(ds, "BDUSER", "USER_KEY,FABRICANTE,CODIGO", "20|ACME|C-20", "21|ACME|C-21", "22|ACME|C-22", "23|ACME|C-23");
             adicionaTabela(ds, "BDTAGS", "TAG_KEY,TAG_DESCR,TAG_PREFIX,TAG_POSFIX,TAG_DIGITS,TAG_INC", "5|Contator|K||2|1", "6|Acessorio|AC|X|3|2");
-            adicionaTabela(ds, "BDTIPOCOMP", "COMP_KEY,TIPO_KEY", "20|2", "21|3", "22|23");
+            adicionaTabela(ds, "BDTIPOCOMP", "COMP_KEY,TIPO_KEY", "20|2", "21|3", "22|23", "23|8");
             adicionaTabela(ds, "BDVINCL", "VL_KEY_A,VL_KEY_B,VL_QTDE,VL_USAR_REP", "20|22|2|S");
             adicionaTabela(ds, "BDCTOS", "CT_KEY,CT_KEY_A,CT_KEY_B,CT_LIGACAO", "1|20|21|13-14");
             return ds;
@@ -74,7 +74,7 @@ namespace QCImportLib.Tests
 
         public static string criaZip(string pPasta)
         {
-            return criaZip(pPasta, criaDados(), "K1.dwg", "K1_2D.dwg", "CT.dwg", "AC.dwg");
+            return criaZip(pPasta, criaDados(), "K1.dwg", "K1_2D.dwg", "CT.dwg", "AC.dwg", "B1.dwg");
         }
 
         public static void escreve(ZipArchive pArquivo, string pNome, byte[] pConteudo)
