@@ -9,8 +9,7 @@ namespace SqlServerStandIn
     public enum TipoColuna
     {
         Texto,
-        Inteiro,
-        Real
+        Inteiro
     }
 
     public class CColuna
@@ -135,10 +134,6 @@ namespace SqlServerStandIn
                         _escritor.Write((byte)0x26);
                         _escritor.Write((byte)8);
                         break;
-                    case TipoColuna.Real:
-                        _escritor.Write((byte)0x6D);
-                        _escritor.Write((byte)8);
-                        break;
                 }
                 escreveBVarchar(coluna.Nome);
             }
@@ -167,10 +162,6 @@ namespace SqlServerStandIn
                     case TipoColuna.Inteiro:
                         _escritor.Write((byte)(nulo ? 0 : 8));
                         if (!nulo) _escritor.Write(Convert.ToInt64(pValores[i]));
-                        break;
-                    case TipoColuna.Real:
-                        _escritor.Write((byte)(nulo ? 0 : 8));
-                        if (!nulo) _escritor.Write(Convert.ToDouble(pValores[i]));
                         break;
                 }
             }

@@ -77,7 +77,7 @@ namespace SqlServerStandIn
             return true;
         }
 
-        // nvarchar(n) da tabela de origem sai com o seu tamanho n; uma expressão tem o tipo dos seus valores.
+        // nvarchar(n) da tabela de origem sai com o seu tamanho n; uma expressão de inteiros sai bigint, as outras nvarchar.
         public static CColuna[] colunas(SqliteCommand pCmd, DataTable pEsquema, List<object[]> pLinhas)
         {
             CColuna[] colunas = new CColuna[pEsquema.Rows.Count];
@@ -105,8 +105,6 @@ namespace SqlServerStandIn
                     {
                         if (valores[i] is long)
                             coluna.Tipo = TipoColuna.Inteiro;
-                        else if (valores[i] is double)
-                            coluna.Tipo = TipoColuna.Real;
                         if (!(valores[i] is DBNull))
                             break;
                     }
