@@ -1,6 +1,7 @@
 // Substituto (stand-in) do SQL Server do QC instalado, só para esta máquina: não é o SQL Server.
-// Atende um cliente do SqlClient: PRELOGIN (sem criptografia), LOGIN7, lotes SQL, pedidos de transação
-// (início, commit, rollback) e o pedido de reinício das conexões do pool; cada cliente tem a sua conexão SQLite.
+// Atende um cliente do SqlClient: PRELOGIN (sem criptografia), LOGIN7, lotes SQL, sp_executesql com parâmetros
+// nvarchar (RPC), pedidos de transação (início, commit, rollback) e o pedido de reinício das conexões do pool;
+// cada cliente tem a sua conexão SQLite.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +15,7 @@ namespace SqlServerStandIn
     {
         #region Constantes
         private const byte PACOTE_SQL = 0x01;
+        private const byte PACOTE_RPC = 0x03;
         private const byte PACOTE_RESPOSTA = 0x04;
         private const byte PACOTE_TRANSACAO = 0x0E;
         private const byte PACOTE_LOGIN7 = 0x10;
@@ -71,6 +73,9 @@ namespace SqlServerStandIn
                             break;
                         case PACOTE_SQL:
                             executaLote(mensagem, reinicia);
+                            break;
+                        case PACOTE_RPC:
+                            executaRpc(mensagem, reinicia);
                             break;
                         case PACOTE_TRANSACAO:
                             executaTransacao(mensagem, reinicia);
@@ -221,15 +226,47 @@ namespace SqlServerStandIn
         private void executaLote(byte[] pMensagem, bool pReiniciou)
         {
             int inicio = BitConverter.ToInt32(pMensagem, 0);
-            string sql = Encoding.Unicode.GetString(pMensagem, inicio, pMensagem.Length - inicio);
+            executa(Encoding.Unicode.GetString(pMensagem, inicio, pMensagem.Length - inicio), new List<SqliteParameter>(), pReiniciou);
+        }
 
+        // RPC: só o sp_executesql (id 10), com o comando, as declarações e os parâmetros em nvarchar
+        private void executaRpc(byte[] pMensagem, bool pReiniciou)
+        {
+            int posicao = BitConverter.ToInt32(pMensagem, 0);
+            if (BitConverter.ToUInt16(pMensagem, posicao) != 0xFFFF || BitConverter.ToUInt16(pMensagem, posicao + 2) != 10)
+                throw new InvalidDataException("Procedimento RPC não atendido");
+            posicao += 6;
+
+            List<SqliteParameter> parametros = new List<SqliteParameter>();
+            while (posicao < pMensagem.Length)
+            {
+                string nome = Encoding.Unicode.GetString(pMensagem, posicao + 1, 2 * pMensagem[posicao]);
+                posicao += 1 + 2 * pMensagem[posicao] + 1;
+                if (pMensagem[posicao] != 0xE7 || BitConverter.ToUInt16(pMensagem, posicao + 1) == 0xFFFF)
+                    throw new InvalidDataException("Tipo de parâmetro RPC não atendido: " + pMensagem[posicao]);
+                posicao += 1 + 2 + 5;
+                int tamanho = BitConverter.ToUInt16(pMensagem, posicao);
+                posicao += 2;
+                object valor = DBNull.Value;
+                if (tamanho != 0xFFFF)
+                {
+                    valor = Encoding.Unicode.GetString(pMensagem, posicao, tamanho);
+                    posicao += tamanho;
+                }
+                parametros.Add(new SqliteParameter(nome, valor));
+            }
+            executa((string)parametros[0].Value, parametros.GetRange(2, parametros.Count - 2), pReiniciou);
+        }
+
+        private void executa(string pSql, List<SqliteParameter> pParametros, bool pReiniciou)
+        {
             CRespostaTds resposta = new CRespostaTds();
             if (pReiniciou)
                 resposta.envChange(18, new byte[0], new byte[0]);
             try
             {
                 bool soFormato;
-                sql = CTradutorSql.traduz(sql, out soFormato);
+                string sql = CTradutorSql.traduz(pSql, _nomeBanco, out soFormato);
                 using (SqliteCommand cmd = _sqlite.CreateCommand())
                 {
                     cmd.Transaction = _transacao;
@@ -240,6 +277,7 @@ namespace SqlServerStandIn
                     else
                     {
                         cmd.CommandText = sql;
+                        cmd.Parameters.AddRange(pParametros);
                         executaComando(cmd, soFormato, resposta);
                     }
                 }

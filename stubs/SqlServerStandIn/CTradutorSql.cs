@@ -1,6 +1,6 @@
 // Substituto (stand-in) do SQL Server do QC instalado, só para esta máquina: não é o SQL Server.
 // Reescreve para o SQLite só as formas de T-SQL que a QCImportLib envia: SELECT TOP n, CONVERT(INT, x),
-// ALTER TABLE t ALTER COLUMN c tipo(n), INFORMATION_SCHEMA.COLUMNS e o SET FMTONLY / SET NO_BROWSETABLE
+// ALTER TABLE t ALTER COLUMN c tipo(n), INFORMATION_SCHEMA.COLUMNS e .TABLES e o SET FMTONLY / SET NO_BROWSETABLE
 // com que o SqlClient envolve o FillSchema; e diz o tipo de cada coluna de um resultado.
 using System;
 using System.Collections.Generic;
@@ -20,15 +20,22 @@ namespace SqlServerStandIn
             "(SELECT m.name AS TABLE_NAME, p.name AS COLUMN_NAME, " +
             "CASE WHEN instr(p.type, '(') > 0 THEN CAST(substr(p.type, instr(p.type, '(') + 1) AS INTEGER) END AS CHARACTER_MAXIMUM_LENGTH " +
             "FROM sqlite_master AS m JOIN pragma_table_info(m.name) AS p WHERE m.type = 'table') AS COLUMNS";
+
+        private const string TABELAS_INFORMATION_SCHEMA =
+            "(SELECT {0} AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, " +
+            "CASE type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE " +
+            "FROM sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite%') AS TABLES";
         #endregion
 
         #region Métodos
-        public static string traduz(string pSql, out bool pSoFormato)
+        public static string traduz(string pSql, string pNomeBanco, out bool pSoFormato)
         {
             pSoFormato = Regex.IsMatch(pSql, @"SET\s+FMTONLY\s+ON", OPCOES);
             string sql = Regex.Replace(pSql, @"SET\s+(FMTONLY|NO_BROWSETABLE)\s+(ON|OFF)\s*;?", "", OPCOES);
             sql = Regex.Replace(sql, @"^\s*SELECT\s+TOP\s+(\d+)\s+([^;]*)", "SELECT $2 LIMIT $1", OPCOES);
             sql = Regex.Replace(sql, @"CONVERT\s*\(\s*INT\s*,\s*([^()]*?)\s*\)", "CAST($1 AS INTEGER)", OPCOES);
+            string tabelas = string.Format(TABELAS_INFORMATION_SCHEMA, "'" + pNomeBanco.Replace("'", "''") + "'");
+            sql = Regex.Replace(sql, @"INFORMATION_SCHEMA\.TABLES", m => tabelas, OPCOES);
             return Regex.Replace(sql, @"INFORMATION_SCHEMA\.COLUMNS", COLUNAS_INFORMATION_SCHEMA, OPCOES);
         }
 

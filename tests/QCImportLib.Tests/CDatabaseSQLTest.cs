@@ -38,6 +38,7 @@ namespace QCImportLib.Tests
             Assert.Equal(System.Convert.ToInt32(colunaDwg["CHARACTER_MAXIMUM_LENGTH"]), qc.getMaxLengthDwg());
             Assert.Contains(qc.getMaxLengthDwg(), new[] { 20, 254 });
             Assert.True(qc.temCampoMenuLang());
+            Assert.Contains("BDQC", db.gettables());
 
             // o que foi gravado entre marcaUndoInicio e efetuaUndo some; o gravado antes de efetuaModificacoes fica
             qc.marcaUndoInicio();

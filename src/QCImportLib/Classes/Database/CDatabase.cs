@@ -264,7 +264,7 @@ namespace QCImportLib.Database
         public List<String> gettables()
         {
             string[] restrictions = new string[4];
-            restrictions[3] = "Table";
+            restrictions[3] = (_tipo == TipoDb.SqlServer) ? "BASE TABLE" : "TABLE";
 
             DataTable allTablesSchemaTable = null;
             // Get the Tables.
