@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -111,6 +112,41 @@ namespace QCImportLib.Tests
             CPacote pacote = new CPacote(semDescr);
             pacote.descompact(_pasta + "/");
             Assert.Throws<InvalidPackageException>(() => pacote.loadInfoPackage());
+
+            string semDados = Path.Combine(_pasta, "semdados.zip");
+            using (ZipArchive arquivo = new ZipArchive(File.Create(semDados), ZipArchiveMode.Create))
+            {
+                CPacoteTeste.escreve(arquivo, "descr.xml", Encoding.UTF8.GetBytes(CPacoteTeste.DESCR));
+            }
+            pacote = new CPacote(semDados);
+            pacote.descompact(_pasta + "/");
+            pacote.loadInfoPackage();
+            Assert.Throws<InvalidPackageException>(() => pacote.loadDatabase());
+        }
+
+        [Fact]
+        public void pacoteSemTabelaOuColunaCarrega()
+        {
+            // sem BDUSER (nenhum valor de propriedade): os componentes vêm do BDQC, com as propriedades vazias
+            DataSet dados = CPacoteTeste.criaDados();
+            dados.Tables.Remove("BDUSER");
+            CDatabaseQC qc = CPacoteTeste.abrePacote(CPacoteTeste.criaZip(_pasta, dados)).QC;
+            Assert.Equal(new[] { 20, 21, 22, 23 }, qc.Componentes.Keys.OrderBy(k => k));
+            Assert.Equal("", qc.Componentes[20].getPropriedade(0).Valor);
+
+            // sem BDQC: nenhum componente; os menus ficam como pastas
+            dados = CPacoteTeste.criaDados();
+            dados.Tables.Remove("BDQC");
+            qc = CPacoteTeste.abrePacote(CPacoteTeste.criaZip(_pasta, dados)).QC;
+            Assert.Empty(qc.Componentes);
+            Assert.Equal("Contator K1", qc.Pastas[20].Descricao);
+
+            // BDQC sem QC_DWG_UN: os símbolos que não se leem ficam de fora e o resto do pacote carrega
+            dados = CPacoteTeste.criaDados();
+            dados.Tables["BDQC"].Columns.Remove("QC_DWG_UN");
+            qc = CPacoteTeste.abrePacote(CPacoteTeste.criaZip(_pasta, dados)).QC;
+            Assert.Empty(qc.Componentes);
+            Assert.Equal("IEC", qc.Normas[1].Descricao);
         }
 
         [Fact]

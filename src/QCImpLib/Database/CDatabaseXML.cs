@@ -69,7 +69,12 @@ namespace QCImportLib.Database
 
         public override DataTable getSimbolos()
         {
-            return this.mergeTables(this.getAllRowsTable("BDQC"), this.getAllRowsTable("BDUSER"), "QC_KEY", "USER_KEY");
+            // sem linhas não há tabela no dados.xml: sem BDUSER os símbolos vêm só do BDQC
+            DataTable tabSimbolos = this.getAllRowsTable("BDQC");
+            DataTable tabUser = this.getAllRowsTable("BDUSER");
+            if (tabSimbolos == null || tabUser == null)
+                return tabSimbolos;
+            return this.mergeTables(tabSimbolos, tabUser, "QC_KEY", "USER_KEY");
         }
 
   
@@ -79,6 +84,8 @@ namespace QCImportLib.Database
             DataTable tab2 = this.getAllRowsTable("BDMENUS");
 
             List<string> lstRes = new List<string>();
+            if (tab1 == null || tab2 == null)
+                return lstRes;
 
             var result = from t1 in tab1.AsEnumerable()
                             join t2 in tab2.AsEnumerable() on t1["QC_KEY"].ToString().Trim() equals t2["MENU_KEY"].ToString().Trim() 

@@ -223,6 +223,8 @@ namespace QCImportLib.Database
                     if (rows.Count() > 0) 
                     {
                         EComponente novoComp = this.carregaSimbolo(rows, pDicRelacoes, tpcomp);
+                        if (novoComp == null)
+                            continue; // símbolo que não se leu fica de fora
                         DataRow dr = rows[0];
                         foreach (EPropriedadeModelo prop in pDicPropModelo.Values)
                         {

@@ -62,19 +62,20 @@ namespace QCImportLib
 
                 Directory.CreateDirectory(_pathPackage);
 
-                ZipFile zip = ZipFile.Read(_pathOriginal);
-
-                string baseDir = Path.GetFullPath(_pathPackage).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-                foreach (ZipEntry entry in zip)
+                using (ZipFile zip = ZipFile.Read(_pathOriginal))
                 {
-                    string destino = Path.GetFullPath(Path.Combine(baseDir, entry.FileName));
-                    if (!destino.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
+                    string baseDir = Path.GetFullPath(_pathPackage).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    foreach (ZipEntry entry in zip)
                     {
-                        throw new UnableUnzipFileException();
+                        string destino = Path.GetFullPath(Path.Combine(baseDir, entry.FileName));
+                        if (!destino.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
+                        {
+                            throw new UnableUnzipFileException();
+                        }
                     }
-                }
 
-                zip.ExtractAll(_pathPackage, ExtractExistingFileAction.OverwriteSilently);
+                    zip.ExtractAll(_pathPackage, ExtractExistingFileAction.OverwriteSilently);
+                }
             }
             catch (Exception)
             {
@@ -148,7 +149,7 @@ namespace QCImportLib
             }
             catch (Exception)
             {
-
+                throw new InvalidPackageException();
             }
         }
 
