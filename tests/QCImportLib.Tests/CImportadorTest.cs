@@ -151,11 +151,13 @@ namespace QCImportLib.Tests
             Assert.Empty(seleciona("BDMENUS", "MENU_KEY = '" + componente(pacote, "Botao B1").Key + "'"));
             Assert.Equal("Comandos", seleciona("BDMENUS", "MENU_KEY = '" + comandos.Key + "'").Single()["MENU_DESCR"]);
 
-            // a norma 1 não tem Dados/1/BLOCOS no destino: a cópia falha e o último passo é desfeito
+            // Dados/1/BLOCOS do destino é um arquivo: a cópia falha e o último passo é desfeito
             // CLog grava em <temp>/<ProductName da biblioteca>.tmp/log.txt
             string log = Path.Combine(Path.GetTempPath(), "QCImportLib.tmp", "log.txt");
             long tamanhoLog = new FileInfo(log).Length;
             int menus = seleciona("BDMENUS", "1 = 1").Length;
+            Directory.CreateDirectory(Path.Combine(_pasta, "QC", "Dados", "1"));
+            File.WriteAllText(Path.Combine(_pasta, "QC", "Dados", "1", "BLOCOS"), "");
             alvo = abreAlvo();
             CPacote falha = abreEMarcaPacote();
             Assert.Throws<PackageNotLoadedException>(() => new CImportador(falha.QC, alvo, new Dictionary<int, int> { { 1, 1 } }, 1).importaPacote());

@@ -84,6 +84,7 @@ namespace QCImportLib
                     
                     if (diDwgsNorma.Exists)
                     {
+                        Directory.CreateDirectory(_databaseTarget.PathDados + @"\" + _normasEscolhidas[keynorma] + @"\BLOCOS\");
                         FileInfo[] fiDwgsNorma = diDwgsNorma.GetFiles("*.dwg");
                         foreach (FileInfo fi in fiDwgsNorma)
                         {
@@ -119,6 +120,7 @@ namespace QCImportLib
             catch
             {
                 //nao conseguiu redimensionar, externo sera necessário realizar undo nas operacoes
+                throw;
             }
             
         }
@@ -212,14 +214,14 @@ namespace QCImportLib
                                 string nameFileTarget = fiTarget.Name.ToUpper().Replace(".DWG", "");
 
                                 if (nameFilePackage.Equals(nameFileTarget) ||
-                                    (!nameFilePackage.StartsWith("Z_QC_") && nameFileTarget.Length > maxCaracteres))
+                                    (!nameFilePackage.StartsWith("Z_QC_") && nameFilePackage.Length > maxCaracteres))
                                 {
                                     string nameNewDwg = string.Empty;
-                                    if (dicDwgsRenomeados.ContainsKey(nameFileTarget))
+                                    if (dicDwgsRenomeados.ContainsKey(nameFilePackage))
                                     {
                                         break;
                                     }
-                                    nameNewDwg = geraNovoNome2(nameFileTarget, fiDwgsTarget, dicDwgsRenomeados, maxCaracteres);
+                                    nameNewDwg = geraNovoNome2(nameFilePackage, fiDwgsTarget, dicDwgsRenomeados, maxCaracteres);
 
                                     dicDwgsRenomeados[nameFilePackage] = nameNewDwg;
                                     //se nao for bloco do qc
@@ -240,7 +242,10 @@ namespace QCImportLib
                                 fi.MoveTo(pathDestino.Insert(pathDestino.Length, ".dwg"));
                             }
                             catch
-                            { }
+                            {
+                                //nao renomeou o arquivo: os componentes ficam com o nome antigo
+                                dicDwgsRenomeados.Remove(fi.Name.ToUpper().Replace(".DWG", ""));
+                            }
                         }
 
                         _databasePack.trocaNomesDwgComps(dicDwgsRenomeados);                        
@@ -253,7 +258,8 @@ namespace QCImportLib
         {
             bool achouDwgIgual = true;
 
-            string nameNewDwg = nameFileTarget;
+            //o nome novo (nome + 5 letras) cabe em maxCaracteres
+            string nameNewDwg = nameFileTarget.Substring(0, Math.Min(nameFileTarget.Length, maxCaracteres - 5));
 
             while (achouDwgIgual)
             {
