@@ -18,6 +18,12 @@ namespace QCImportExample
     {
         public static int Main(string[] pArgs)
         {
+            if (pArgs.Length < 1)
+            {
+                Console.WriteLine("Uso: QCImportExample.exe <pacote.zip>");
+                return 2;
+            }
+
             // 1. configurações e banco do QC instalado
             CRegistroXml registro = new CRegistroXml();
             registro.load();
@@ -75,9 +81,11 @@ namespace QCImportExample
                 Console.WriteLine("Erro ao importar: " + e.GetType().Name);
                 retorno = 1;
             }
-
-            pacote.dispose();
-            qc.dispose();
+            finally
+            {
+                pacote.dispose();
+                qc.dispose();
+            }
             return retorno;
         }
 
