@@ -127,12 +127,14 @@ namespace QCImportLib.Tests
         [Fact]
         public void pacoteSemTabelaOuColunaCarrega()
         {
-            // sem BDUSER (nenhum valor de propriedade): os componentes vêm do BDQC, com as propriedades vazias
+            // sem BDUSER nem BDTIPOCOMP (nenhuma linha): os componentes vêm do BDQC, com as propriedades vazias e tipo Outro
             DataSet dados = CPacoteTeste.criaDados();
             dados.Tables.Remove("BDUSER");
+            dados.Tables.Remove("BDTIPOCOMP");
             CDatabaseQC qc = CPacoteTeste.abrePacote(CPacoteTeste.criaZip(_pasta, dados)).QC;
             Assert.Equal(new[] { 20, 21, 22, 23 }, qc.Componentes.Keys.OrderBy(k => k));
             Assert.Equal("", qc.Componentes[20].getPropriedade(0).Valor);
+            Assert.Equal(TipoComponente.Outro, qc.Componentes[20].TipoComponente);
 
             // sem BDQC: nenhum componente; os menus ficam como pastas
             dados = CPacoteTeste.criaDados();

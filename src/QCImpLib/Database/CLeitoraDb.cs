@@ -213,7 +213,8 @@ namespace QCImportLib.Database
                         {
                             rows = _database.getAllRowsTable("BDQC").Select("QC_KEY = '" + key.ToString() + "'");
                         }
-                        DataRow[] drTipoComp = _database.getAllRowsTable("BDTIPOCOMP").Select("COMP_KEY = '"+key.ToString()+"'") ;
+                        DataTable tabTipos = _database.getAllRowsTable("BDTIPOCOMP");
+                        DataRow[] drTipoComp = (tabTipos == null) ? new DataRow[0] : tabTipos.Select("COMP_KEY = '"+key.ToString()+"'") ;
                         if (drTipoComp.Count() > 0)
                         {
                             DataRow lstTipos = drTipoComp[0];
