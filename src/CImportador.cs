@@ -254,12 +254,12 @@ namespace QCImportLib
             }
         }
 
-        private string geraNovoNome2(string nameFileTarget, FileInfo[] fiDwgsTarget, Dictionary<string, string> dicDwgsRenomeados, int maxCaracteres)
+        private string geraNovoNome2(string nameFilePackage, FileInfo[] fiDwgsTarget, Dictionary<string, string> dicDwgsRenomeados, int maxCaracteres)
         {
             bool achouDwgIgual = true;
 
             //o nome novo (nome + 5 letras) cabe em maxCaracteres
-            string nameNewDwg = nameFileTarget.Substring(0, Math.Min(nameFileTarget.Length, maxCaracteres - 5));
+            string nameNewDwg = nameFilePackage.Substring(0, Math.Min(nameFilePackage.Length, maxCaracteres - 5));
 
             while (achouDwgIgual)
             {

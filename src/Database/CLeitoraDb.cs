@@ -119,10 +119,10 @@ namespace QCImportLib.Database
             
             if (tabComponentes != null)
             {
-                DataRow[] albumRows = tabComponentes.Select("MENU_KEY_LANG='1'", "menu_nivel, menu_descr");
+                DataRow[] drPastas = tabComponentes.Select("MENU_KEY_LANG='1'", "menu_nivel, menu_descr");
 
                 // adicionando pastas normais.
-                foreach (DataRow dr in albumRows) {
+                foreach (DataRow dr in drPastas) {
                     EPasta pasta = new EPasta();
                     pasta.Descricao = this.getString(dr, "MENU_DESCR");
                     int key = Convert.ToInt32(this.getString(dr, "MENU_KEY"));
@@ -131,7 +131,7 @@ namespace QCImportLib.Database
                 }
 
                 // relacionando a pasta pai na pasta filha, organizando os componentes.
-                foreach (DataRow dr in albumRows)
+                foreach (DataRow dr in drPastas)
                 {
                     int key = this.getInt(dr, "MENU_KEY");
                     int pai = this.getInt(dr, "MENU_NIVEL");

@@ -253,8 +253,8 @@ namespace QCImportLib.Database
             List<Campo> campos = new List<Campo>();
             foreach (EPropriedadeModelo prop in pLstPropMod)
             {
-                string insert = "UPDATE BDDIC SET DIC_WIDTH = '" + prop.Tamanho.ToString() + "' WHERE DIC_FIELD='" + prop.Campo.Replace("'", "''") + "'";
-                database.execute(insert);
+                string updateDIC = "UPDATE BDDIC SET DIC_WIDTH = '" + prop.Tamanho.ToString() + "' WHERE DIC_FIELD='" + prop.Campo.Replace("'", "''") + "'";
+                database.execute(updateDIC);
                 campos.Add(new Campo(prop.Campo, prop.Tamanho));
             }
             modificarColunas("BDUSER", campos);
