@@ -216,12 +216,11 @@ namespace QCImportLib
                                 if (nameFilePackage.Equals(nameFileTarget) ||
                                     (!nameFilePackage.StartsWith("Z_QC_") && nameFilePackage.Length > maxCaracteres))
                                 {
-                                    string nameNewDwg = string.Empty;
                                     if (dicDwgsRenomeados.ContainsKey(nameFilePackage))
                                     {
                                         break;
                                     }
-                                    nameNewDwg = geraNovoNome2(nameFilePackage, fiDwgsTarget, dicDwgsRenomeados, maxCaracteres);
+                                    string nameNewDwg = geraNovoNome2(nameFilePackage, fiDwgsTarget, dicDwgsRenomeados, maxCaracteres);
 
                                     dicDwgsRenomeados[nameFilePackage] = nameNewDwg;
                                     //se nao for bloco do qc

@@ -326,7 +326,7 @@ namespace QCImportLib.Database
 
         public string getPastaBlocosNorma(int pNorma)
         {
-            return PathDados.ToString() + "\\" + pNorma.ToString() + "\\BLOCOS\\";
+            return PathDados + "\\" + pNorma.ToString() + "\\BLOCOS\\";
         }
 
         public void efetuaUndo()

@@ -206,19 +206,18 @@ namespace QCImportLib.Database
             if (tabComponentes != null)
             {
                 foreach(String key in lstKeys){
-                    DataRow[] rows  = tabComponentes.Select("QC_KEY = '"+key.ToString()+"'");
+                    DataRow[] rows  = tabComponentes.Select("QC_KEY = '"+key+"'");
                     TipoComponente tpcomp = TipoComponente.Outro;
                     if (_database.Tipo == CDatabase.TipoDb.XML) { // Altera forma de linkar as tabelas pois não tem criado um relacionamento na tabela principal.
                         if (rows.Count() == 0)
                         {
-                            rows = _database.getAllRowsTable("BDQC").Select("QC_KEY = '" + key.ToString() + "'");
+                            rows = _database.getAllRowsTable("BDQC").Select("QC_KEY = '" + key + "'");
                         }
                         DataTable tabTipos = _database.getAllRowsTable("BDTIPOCOMP");
-                        DataRow[] drTipoComp = (tabTipos == null) ? new DataRow[0] : tabTipos.Select("COMP_KEY = '"+key.ToString()+"'") ;
+                        DataRow[] drTipoComp = (tabTipos == null) ? new DataRow[0] : tabTipos.Select("COMP_KEY = '"+key+"'") ;
                         if (drTipoComp.Count() > 0)
                         {
-                            DataRow lstTipos = drTipoComp[0];
-                            tpcomp = (TipoComponente)this.getInt(lstTipos, "TIPO_KEY");
+                            tpcomp = (TipoComponente)this.getInt(drTipoComp[0], "TIPO_KEY");
                         }
                     }
                     if (rows.Count() > 0) 
@@ -238,7 +237,7 @@ namespace QCImportLib.Database
                                     novoComp.addPropriedade(novaPropriedade);
                                 }
                             }
-                            catch (Exception ex1)
+                            catch (Exception)
                             {
                                 //ignora exception. Campo pode não ter sido criado ainda.
                                 EPropriedade novaPropriedade = new EPropriedade(prop);
@@ -347,7 +346,7 @@ namespace QCImportLib.Database
                 }
                
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }
@@ -452,7 +451,7 @@ namespace QCImportLib.Database
                 else
                     return Convert.ToDouble(codigo);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return 0.0f;
             }
@@ -473,7 +472,7 @@ namespace QCImportLib.Database
                 else
                     return Convert.ToInt32(codigo);
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 return pDefault;
             }
@@ -491,7 +490,7 @@ namespace QCImportLib.Database
                     ELinguagem l = new ELinguagem();
                     l.Key = this.getInt(lang, "LANG_KEY");
                     l.Nome = this.getString(lang, "LANG_DESCR");
-                    l.Ativada = (this.getInt(lang, "LANG_USE") == 1) ? true : false;
+                    l.Ativada = this.getInt(lang, "LANG_USE") == 1;
                     lstLinguagens[l.Key] = l;
                    
                 }

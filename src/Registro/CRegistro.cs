@@ -31,7 +31,7 @@ namespace QCImportLib
 
             public int LinguagemQC
             {
-                get { return Convert.ToInt32(getValue("IdiomaMenuSel").ToString()); }
+                get { return Convert.ToInt32(getValue("IdiomaMenuSel")); }
             }
 
             public int LinguageCorrenteLib
