@@ -11,7 +11,7 @@ namespace QCImportLib.Tests
 
         public CBlocosTest()
         {
-            _pasta = CPacoteTeste.criaPasta();
+            _pasta = CGeradorPacote.criaPasta();
         }
 
         public void Dispose()
@@ -22,7 +22,7 @@ namespace QCImportLib.Tests
         [Fact]
         public void existeBlocoListaDesenhosSemArquivo()
         {
-            CPacote pacote = CPacoteTeste.abrePacote(CPacoteTeste.criaZip(_pasta));
+            CPacote pacote = CGeradorPacote.abrePacote(CGeradorPacote.criaZip(_pasta));
 
             Assert.Empty(pacote.QC.existeBloco("K1", "K1_2D", "", "", 1));
             Assert.Equal(new[] { "FALTA" }, pacote.QC.existeBloco("K1", "FALTA", "FALTA", "", 1));

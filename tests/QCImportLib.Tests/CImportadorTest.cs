@@ -23,8 +23,8 @@ namespace QCImportLib.Tests
         public CImportadorTest(CSqlServerTeste pSqlServer)
         {
             _sqlServer = pSqlServer;
-            _pasta = CPacoteTeste.criaPasta();
-            _zip = CPacoteTeste.criaZip(_pasta);
+            _pasta = CGeradorPacote.criaPasta();
+            _zip = CGeradorPacote.criaZip(_pasta);
             // pasta do QC de destino: só a norma 2 tem Dados/2/BLOCOS, com um K1 próprio
             _blocosAlvo = Path.Combine(_pasta, "QC", "Dados", "2", "BLOCOS");
             Directory.CreateDirectory(_blocosAlvo);
@@ -50,7 +50,7 @@ namespace QCImportLib.Tests
 
         private CPacote abreEMarcaPacote()
         {
-            CPacote pacote = CPacoteTeste.abrePacote(_zip);
+            CPacote pacote = CGeradorPacote.abrePacote(_zip);
             using (TreeView tv = new TreeView())
             {
                 new CMontadoraTree(tv, "").montaTree(pacote.QC, pacote.Description);

@@ -18,7 +18,7 @@ namespace QCImportLib.Tests
 
         public CPacoteTest()
         {
-            _pasta = CPacoteTeste.criaPasta();
+            _pasta = CGeradorPacote.criaPasta();
         }
 
         public void Dispose()
@@ -29,7 +29,7 @@ namespace QCImportLib.Tests
         [Fact]
         public void abrePacoteCarregaInformacoesEBanco()
         {
-            CPacote pacote = CPacoteTeste.abrePacote(CPacoteTeste.criaZip(_pasta));
+            CPacote pacote = CGeradorPacote.abrePacote(CGeradorPacote.criaZip(_pasta));
 
             Assert.Equal("Pacote Teste", pacote.Name);
             Assert.Equal("ACME", pacote.Manufacturer);
@@ -99,7 +99,7 @@ namespace QCImportLib.Tests
             string saindo = Path.Combine(_pasta, "saindo.zip");
             using (ZipArchive arquivo = new ZipArchive(File.Create(saindo), ZipArchiveMode.Create))
             {
-                CPacoteTeste.escreve(arquivo, "../x", Encoding.ASCII.GetBytes("x"));
+                CGeradorPacote.escreve(arquivo, "../x", Encoding.ASCII.GetBytes("x"));
             }
             Assert.Throws<UnableUnzipFileException>(() => new CPacote(saindo).descompact(_pasta + "/"));
             Assert.False(File.Exists(Path.Combine(_pasta, "x")));
@@ -107,7 +107,7 @@ namespace QCImportLib.Tests
             string semDescr = Path.Combine(_pasta, "semdescr.zip");
             using (ZipArchive arquivo = new ZipArchive(File.Create(semDescr), ZipArchiveMode.Create))
             {
-                CPacoteTeste.escreve(arquivo, "dados.xml", Encoding.ASCII.GetBytes("<dados/>"));
+                CGeradorPacote.escreve(arquivo, "dados.xml", Encoding.ASCII.GetBytes("<dados/>"));
             }
             CPacote pacote = new CPacote(semDescr);
             pacote.descompact(_pasta + "/");
@@ -116,7 +116,7 @@ namespace QCImportLib.Tests
             string semDados = Path.Combine(_pasta, "semdados.zip");
             using (ZipArchive arquivo = new ZipArchive(File.Create(semDados), ZipArchiveMode.Create))
             {
-                CPacoteTeste.escreve(arquivo, "descr.xml", Encoding.UTF8.GetBytes(CPacoteTeste.DESCR));
+                CGeradorPacote.escreve(arquivo, "descr.xml", Encoding.UTF8.GetBytes(CGeradorPacote.DESCR));
             }
             pacote = new CPacote(semDados);
             pacote.descompact(_pasta + "/");
@@ -128,25 +128,25 @@ namespace QCImportLib.Tests
         public void pacoteSemTabelaOuColunaCarrega()
         {
             // sem BDUSER nem BDTIPOCOMP (nenhuma linha): os componentes vêm do BDQC, com as propriedades vazias e tipo Outro
-            DataSet dados = CPacoteTeste.criaDados();
+            DataSet dados = CGeradorPacote.criaDados();
             dados.Tables.Remove("BDUSER");
             dados.Tables.Remove("BDTIPOCOMP");
-            CDatabaseQC qc = CPacoteTeste.abrePacote(CPacoteTeste.criaZip(_pasta, dados)).QC;
+            CDatabaseQC qc = CGeradorPacote.abrePacote(CGeradorPacote.criaZip(_pasta, dados)).QC;
             Assert.Equal(new[] { 20, 21, 22, 23 }, qc.Componentes.Keys.OrderBy(k => k));
             Assert.Equal("", qc.Componentes[20].getPropriedade(0).Valor);
             Assert.Equal(TipoComponente.Outro, qc.Componentes[20].TipoComponente);
 
             // sem BDQC: nenhum componente; os menus ficam como pastas
-            dados = CPacoteTeste.criaDados();
+            dados = CGeradorPacote.criaDados();
             dados.Tables.Remove("BDQC");
-            qc = CPacoteTeste.abrePacote(CPacoteTeste.criaZip(_pasta, dados)).QC;
+            qc = CGeradorPacote.abrePacote(CGeradorPacote.criaZip(_pasta, dados)).QC;
             Assert.Empty(qc.Componentes);
             Assert.Equal("Contator K1", qc.Pastas[20].Descricao);
 
             // BDQC sem QC_DWG_UN: os símbolos que não se leem ficam de fora e o resto do pacote carrega
-            dados = CPacoteTeste.criaDados();
+            dados = CGeradorPacote.criaDados();
             dados.Tables["BDQC"].Columns.Remove("QC_DWG_UN");
-            qc = CPacoteTeste.abrePacote(CPacoteTeste.criaZip(_pasta, dados)).QC;
+            qc = CGeradorPacote.abrePacote(CGeradorPacote.criaZip(_pasta, dados)).QC;
             Assert.Empty(qc.Componentes);
             Assert.Equal("IEC", qc.Normas[1].Descricao);
         }
@@ -154,7 +154,7 @@ namespace QCImportLib.Tests
         [Fact]
         public void montaTreeMarcaTodosOsItens()
         {
-            CPacote pacote = CPacoteTeste.abrePacote(CPacoteTeste.criaZip(_pasta));
+            CPacote pacote = CGeradorPacote.abrePacote(CGeradorPacote.criaZip(_pasta));
             using (TreeView tv = new TreeView())
             {
                 new CMontadoraTree(tv, "raiz").montaTree(pacote.QC, pacote.Description);

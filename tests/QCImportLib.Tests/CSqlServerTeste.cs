@@ -27,7 +27,7 @@ namespace QCImportLib.Tests
             {
                 raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
             }
-            _pasta = CPacoteTeste.criaPasta();
+            _pasta = CGeradorPacote.criaPasta();
             string saida = Path.Combine(_pasta, "standin");
             using (Process build = dotnet("build \"" + Path.Combine(raiz, "stubs", "SqlServerStandIn") + "\" -o \"" + saida + "\""))
             {

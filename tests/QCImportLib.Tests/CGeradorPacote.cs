@@ -7,7 +7,7 @@ using System.Text;
 namespace QCImportLib.Tests
 {
     // Monta, para os testes, pacotes de importação: um zip com descr.xml, dados.xml e Dados/<norma>/BLOCOS/*.dwg.
-    public static class CPacoteTeste
+    public static class CGeradorPacote
     {
         public const string DESCR = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><package><name>Pacote Teste</name>" +
             "<manufacturer>ACME</manufacturer><author>Fulano</author><description>Contatores ACME</description></package>";
